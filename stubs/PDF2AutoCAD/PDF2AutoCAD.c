@@ -218,24 +218,9 @@ void PDF2AutoCADUnInitialize(void)
     initialized = 0;
 }
 
-uint32_t PDF2AutoCAD(const uint16_t *inFilePath, const uint16_t *outDirPath, const uint16_t *baseFileName, uint8_t format,
-                     const uint16_t *templateFilePath, const char *password)
-{
-    (void)password; /* the stand-in decrypts nothing */
-    if (!initialized)
-        return NotInitialized;
-    Doc *doc;
-    uint32_t rc = openDoc(inFilePath, templateFilePath, &doc);
-    if (rc != OK)
-        return rc;
-    rc = convertDoc(doc, outDirPath, baseFileName, format, templateFilePath);
-    freeDoc(doc);
-    return rc;
-}
-
 uint32_t PDF2AutoCADOpen(const uint16_t *inFilePath, uint32_t *docID, const uint16_t *templateFilePath, const char *password)
 {
-    (void)password;
+    (void)password; /* the stand-in decrypts nothing */
     if (!initialized)
         return NotInitialized;
     Doc *doc;
@@ -313,4 +298,16 @@ uint32_t PDF2AutoCADClose(uint32_t docID)
             return OK;
         }
     return WrongParam;
+}
+
+/* The one call opens, converts and closes, leaving no handle behind. */
+uint32_t PDF2AutoCAD(const uint16_t *inFilePath, const uint16_t *outDirPath, const uint16_t *baseFileName, uint8_t format,
+                     const uint16_t *templateFilePath, const char *password)
+{
+    uint32_t docID, rc = PDF2AutoCADOpen(inFilePath, &docID, templateFilePath, password);
+    if (rc != OK)
+        return rc;
+    rc = PDF2AutoCADConvert(docID, outDirPath, baseFileName, format, templateFilePath);
+    PDF2AutoCADClose(docID);
+    return rc;
 }
