@@ -179,24 +179,6 @@ static uint32_t writePage(const char *dir, const char *base, const char *ext, co
     return fclose(f) == 0 ? OK : PCVFileCreate;
 }
 
-static uint32_t convertDoc(const Doc *doc, const uint16_t *outDirPath, const uint16_t *baseFileName, uint8_t format,
-                           const uint16_t *templateFilePath)
-{
-    if (format != 1 && format != 2)
-        return WrongParam;
-    uint32_t rc = checkTemplate(templateFilePath);
-    int any = 0;
-    for (uint32_t i = 0; i < doc->pages; i++)
-        any |= doc->selected[i];
-    char *dir = utf8(outDirPath), *base = utf8(baseFileName);
-    for (uint32_t i = 0; rc == OK && i < doc->pages; i++)
-        if (!any || doc->selected[i])
-            rc = writePage(dir, base, format == 1 ? "dxf" : "dwg", doc, i + 1);
-    free(dir);
-    free(base);
-    return rc;
-}
-
 uint32_t PDF2AutoCADInitialize(const char *pin)
 {
     return pin && *pin ? LMLInvalidPIN : WrongParam;
@@ -280,9 +262,19 @@ uint32_t PDF2AutoCADConvert(uint32_t docID, const uint16_t *outDirPath, const ui
     if (!initialized)
         return NotInitialized;
     Doc *doc = findDoc(docID);
-    if (!doc)
+    if (!doc || (format != 1 && format != 2))
         return WrongParam;
-    return convertDoc(doc, outDirPath, baseFileName, format, templateFilePath);
+    uint32_t rc = checkTemplate(templateFilePath);
+    int any = 0;
+    for (uint32_t i = 0; i < doc->pages; i++)
+        any |= doc->selected[i];
+    char *dir = utf8(outDirPath), *base = utf8(baseFileName);
+    for (uint32_t i = 0; rc == OK && i < doc->pages; i++)
+        if (!any || doc->selected[i])
+            rc = writePage(dir, base, format == 1 ? "dxf" : "dwg", doc, i + 1);
+    free(dir);
+    free(base);
+    return rc;
 }
 
 uint32_t PDF2AutoCADClose(uint32_t docID)
