@@ -138,13 +138,19 @@ public abstract class PDF2AutoCAD
         }
 
         /// <summary>
-        /// The finalizer runs on the finalizer thread, possibly after UnInitialize, and an
-        /// exception thrown by Close from here ends the process. Calling Close explicitly avoids
-        /// depending on this.
+        /// The finalizer runs on the finalizer thread, possibly after UnInitialize, where the
+        /// native close fails; that failure is dropped here, since an exception thrown from a
+        /// finalizer ends the process. Calling Close explicitly avoids depending on this.
         /// </summary>
         ~Document()
         {
-            Close();
+            try
+            {
+                Close();
+            }
+            catch (IXRORIO.Exception)
+            {
+            }
         }
 
         /// <summary>

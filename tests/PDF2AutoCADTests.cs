@@ -85,8 +85,11 @@ public class PDF2AutoCADTests : IDisposable
         var document = new PDF2AutoCAD.Document(pdf);
         document.Close();
         document.Close();
+        new Action(() => new PDF2AutoCAD.Document(pdf))(); // left open and dropped
         PDF2AutoCAD.UnInitialize();
         Assert.Equal(ErrorCode.NotInitialized, Code(() => new PDF2AutoCAD.Document(pdf)));
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
     }
 
     [Fact]
