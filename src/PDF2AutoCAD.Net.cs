@@ -163,6 +163,7 @@ public abstract class PDF2AutoCAD
             // when the call succeeds.
             uint pagesNum = 0;
             Verify(GetPagesNum_(docID, ref pagesNum));
+            GC.KeepAlive(this);
             return pagesNum;
         }
 
@@ -173,6 +174,7 @@ public abstract class PDF2AutoCAD
         public void SelectPage(uint pageNo)
         {
             Verify(SelectPage_(docID, pageNo));
+            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -181,6 +183,7 @@ public abstract class PDF2AutoCAD
         public void SelectPageRange(uint firstPageNo, uint lastPageNo)
         {
             Verify(SelectPageRange_(docID, firstPageNo, lastPageNo));
+            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -189,6 +192,7 @@ public abstract class PDF2AutoCAD
         public void RemoveSelection()
         {
             Verify(RemoveSelection_(docID));
+            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -198,6 +202,7 @@ public abstract class PDF2AutoCAD
         public void Convert(string outDirPath, string baseFileName, Format format, string templateFilePath = "")
         {
             Verify(Convert_(docID, outDirPath, baseFileName, (byte)format, templateFilePath));
+            GC.KeepAlive(this);
         }
 
         /// <summary>
